@@ -44,6 +44,7 @@ public class LauncherTests
     {
         var r = Run(true, new[] { "SolvaRaCore.pck", "SolvaRaCore.pck.new", "x.pck.part" });
         Assert.EndsWith("\nSolvaRaCore.pck.new\n", r.Output);
+        Assert.Equal("SolvaRaCore.pck\n", File.ReadAllText(r.Dir + "SolvaRaCore.pck.old"));
         Assert.False(File.Exists(r.Dir + "SolvaRaCore.pck.new") || File.Exists(r.Dir + "x.pck.part"));
 
         r = Run(true, new[] { "SolvaRaCore.pck.new" });
