@@ -44,8 +44,7 @@ internal static class Launcher
         string old = pck + ".old";
         try
         {
-            string[] parts = Directory.GetFiles(dir, "*.pck.part");
-            foreach (string p in parts) { try { File.Delete(p); } catch { } }
+            foreach (string p in Directory.GetFiles(dir, "*.pck.part")) { try { File.Delete(p); } catch { } }
         }
         catch { }
         if (!File.Exists(neu)) return;
