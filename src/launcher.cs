@@ -40,14 +40,14 @@ internal static class Launcher
 
     static void Activate(string dir, string pck)
     {
-        string neu = pck + ".new";
+        string pending = pck + ".new";
         string old = pck + ".old";
         try
         {
             foreach (string p in Directory.GetFiles(dir, "*.pck.part")) { try { File.Delete(p); } catch { } }
         }
         catch { }
-        if (!File.Exists(neu)) return;
+        if (!File.Exists(pending)) return;
         // Retries up to 60 times at 250 ms, about 15 seconds, presumably while another process
         // still holds the package. If every attempt fails, the .new file stays for the next run.
         for (int i = 0; i < 60; i++)
@@ -55,9 +55,9 @@ internal static class Launcher
             try
             {
                 if (File.Exists(pck))
-                    File.Replace(neu, pck, old, true);
+                    File.Replace(pending, pck, old, true);
                 else
-                    File.Move(neu, pck);
+                    File.Move(pending, pck);
                 return;
             }
             catch { Thread.Sleep(250); }
