@@ -48,8 +48,8 @@ internal static class Launcher
         }
         catch { }
         if (!File.Exists(pending)) return;
-        // Retries up to 60 times at 250 ms, about 15 seconds, presumably while another process
-        // still holds the package. If every attempt fails, the .new file stays for the next run.
+        // Retries up to 60 times at 250 ms, about 15 seconds, while another process may
+        // still hold the package. If every attempt fails, the .new file stays for the next run.
         for (int i = 0; i < 60; i++)
         {
             try
